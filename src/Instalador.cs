@@ -29,7 +29,7 @@ public static class Instalador
         // "D:\Games" becomes "D:\Games\Velrilor". A path already ending in Velrilor, in any case,
         // is kept as it is.
         var p = Path.GetFullPath(chosen.Trim());
-        return Path.GetFileName(p.TrimEnd('\\')).Equals(AppName, StringComparison.OrdinalIgnoreCase)
+        return Path.GetFileName(p.TrimEnd('\\', '/')).Equals(AppName, StringComparison.OrdinalIgnoreCase)
             ? p
             : Path.Combine(p, AppName);
     }
