@@ -1,9 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Collections.Concurrent;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 
