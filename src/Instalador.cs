@@ -17,7 +17,7 @@ public static class Instalador
     // Nombre y clave del instalador antiguo (antes de pasar a "Velrilor").
     private const string OldName = "AlraVio";
     private const string OldUninstallKey =
-        @"Software\Microsoft\Windows\CurrentVersion\Uninstall\AlraVio";
+        @"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + OldName;
 
     public static string DefaultFolder => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
